@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -535,7 +534,7 @@ namespace Hypno_Dortatec_Test_01
             spriteBatch = new SpriteBatch(GraphicsDevice);
             primitiveBatch = new PrimitiveBatch(GraphicsDevice);
             // A 1x1 white texture made in code, so no content file is needed for it.
-            stubTexture = new Texture2D(GraphicsDevice, 1, 1, 1, TextureUsage.None, SurfaceFormat.Color);
+            stubTexture = new Texture2D(GraphicsDevice, 1, 1, false, SurfaceFormat.Color);
             stubTexture.SetData(new Color[] { Color.White });
 
             dummyTexture = Content.Load<Texture2D>(@"Sprites/DummyWalk");
@@ -1293,7 +1292,7 @@ namespace Hypno_Dortatec_Test_01
 
             // Draw the sprite.
 
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
 
             // Draws everything from ENT_DUMMY onward except the two head boxes, which are plain
             // TalreLorEntity and cannot be cast. The dummy is drawn here and drawn again below.

@@ -59,14 +59,14 @@ namespace TalreLor {
             gdm = graphics;
             // A 1x1 white texture is kept so a character without a sprite can be drawn as a box
             // tinted by NonSpriteColor.
-            nonSprite = new Texture2D(graphics.GraphicsDevice, 1, 1, 1, TextureUsage.None, SurfaceFormat.Color);
+            nonSprite = new Texture2D(graphics.GraphicsDevice, 1, 1, false, SurfaceFormat.Color);
             nonSprite.SetData<Color>(new Color[] { Color.White });
         }
  
         public KCharacter(GraphicsDeviceManager graphics, Vector2 pos, Vector2 dim, Vector2 vel)
             : base (pos, dim, vel){
             gdm = graphics;
-            nonSprite = new Texture2D(graphics.GraphicsDevice, 1, 1, 1, TextureUsage.None, SurfaceFormat.Color);
+            nonSprite = new Texture2D(graphics.GraphicsDevice, 1, 1, false, SurfaceFormat.Color);
             nonSprite.SetData<Color>(new Color[] { Color.White });
         }
  
