@@ -1004,13 +1004,12 @@ namespace Hypno_Dortatec_Test_01
                 else if (Dortatec.Moving == KDirection.Stop && Dortatec.Mode == KMode.OnGround)
                     Dortatec.Sprite.CurrentAnimationName = "idle_right";
                 
-                // Mirror of the left-side bands around 0/360. Exactly 0 falls into no band, so the
-                // previous index is kept.
+                // Mirror of the left-side bands around 0/360. Exactly 0 is the middle of band 3.
                 if (eye_angle <= 90 && eye_angle > 33.75)
                     eye_angle_index = 1;
                 else if (eye_angle <= 33.75 && eye_angle > 11.25)
                     eye_angle_index = 2;
-                else if ((eye_angle <= 11.25 && eye_angle > 0) || (eye_angle <= 360 && eye_angle > 348.75))
+                else if ((eye_angle <= 11.25 && eye_angle >= 0) || (eye_angle <= 360 && eye_angle > 348.75))
                     eye_angle_index = 3;
                 else if (eye_angle <= 348.75 && eye_angle > 326.25)
                     eye_angle_index = 4;
