@@ -37,6 +37,8 @@ namespace Hypno_Dortatec_Test_01.Tests
         {
             this.maxFrames = maxFrames;
             this.script = script;
+            // One Update a tick, so that the input of one frame is pumped in before the next.
+            MaxElapsedTime = TargetElapsedTime;
         }
 
         private static readonly BlockingCollection<Action> gameThreadWork = StartGameThread();
