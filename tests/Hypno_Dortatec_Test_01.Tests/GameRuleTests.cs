@@ -61,13 +61,7 @@ namespace Hypno_Dortatec_Test_01.Tests
                     // Level to the left, under the head of the dummy walking toward him.
                     g.PointAt(444, 264);
                 }
-                if (g.Frame > 12 && fireFrame == 0 && dummy.Position.X >= 279)
-                {
-                    MouseButton(true);
-                    fireFrame = g.Frame;
-                }
-                if (fireFrame > 0 && g.Frame == fireFrame + 1)
-                    MouseButton(false);
+                g.ClickWhen(g.Frame > 12 && dummy.Position.X >= 279, ref fireFrame);
                 if (fireFrame > 0 && g.HasEntityHitEntity(ENT_BOLT_01, ENT_DUMMY))
                     metTheBody = true;
                 if (metTheBody && bolt.Position.X < dummy.Position.X)

@@ -174,13 +174,7 @@ namespace Hypno_Dortatec_Test_01.Tests
                 g.Place(ENT_DORTATEC, 620, 264);
                 g.PointAt(444, 236);
             }
-            else if (fireFrame == 0 && g.Character(ENT_DUMMY).Position.X >= 279)
-            {
-                MouseButton(true);
-                fireFrame = g.Frame;
-            }
-            else if (fireFrame > 0 && g.Frame == fireFrame + 1)
-                MouseButton(false);
+            g.ClickWhen(g.Character(ENT_DUMMY).Position.X >= 279, ref fireFrame);
             return g.Flag("b_dummy_hypnotized");
         }
 
@@ -266,13 +260,7 @@ namespace Hypno_Dortatec_Test_01.Tests
                     g.Place(ENT_DUMMY, 128, 624);
                     g.PointAt(624, 149);
                 }
-                else if (fireFrame == 0 && g.Character(ENT_FACEPALM).Position.X <= 882)
-                {
-                    MouseButton(true);
-                    fireFrame = g.Frame;
-                }
-                else if (g.Frame == fireFrame + 1)
-                    MouseButton(false);
+                g.ClickWhen(g.Character(ENT_FACEPALM).Position.X <= 882, ref fireFrame);
                 hypnosis.Watch(g);
             });
 

@@ -23,8 +23,7 @@ namespace Hypno_Dortatec_Test_01.Tests
     /// </summary>
     public class ScriptedGame : Game1
     {
-        public const int ENT_DORTATEC = 0, ENT_EYES = 1, ENT_FACEPALM = 2, ENT_DUMMY = 3, ENT_PLATFORM_03 = 6,
-                         ENT_PLATFORM_04 = 7, ENT_DOOR = 8, ENT_BOLT_01 = 9, ENT_DUMMY_HEAD = 12, ENT_FACEPALM_HEAD = 13;
+        public const int ENT_DORTATEC = 0, ENT_EYES = 1, ENT_FACEPALM = 2, ENT_DUMMY = 3, ENT_DOOR = 8, ENT_BOLT_01 = 9;
 
         public int Frame;
         public bool TimedOut;
@@ -197,6 +196,21 @@ namespace Hypno_Dortatec_Test_01.Tests
         {
             Xdotool(string.Format("mousemove {0} {1} mousemove_relative 1 0",
                                   Window.ClientBounds.X + x - 1, Window.ClientBounds.Y + y));
+        }
+
+        /// <summary>
+        /// Clicks once: presses the left button on the first frame that ready holds and lets go
+        /// on the next. clickFrame keeps the frame of the press, 0 before it.
+        /// </summary>
+        public void ClickWhen(bool ready, ref int clickFrame)
+        {
+            if (clickFrame == 0 && ready)
+            {
+                MouseButton(true);
+                clickFrame = Frame;
+            }
+            else if (clickFrame > 0 && Frame == clickFrame + 1)
+                MouseButton(false);
         }
 
         public static void MouseButton(bool down)
