@@ -60,10 +60,11 @@ namespace TalreLor
         /// </summary>
         public void Update(float time)
         {
+            float frameTime = 1f / FramesPerSecond;
             timer += time;
-            while (timer >= 1f / FramesPerSecond)
+            while (timer >= frameTime)
             {
-                timer -= 1f / FramesPerSecond;
+                timer -= frameTime;
                 step = (step + 1) % frameCount;
             }
         }
