@@ -122,8 +122,9 @@ namespace TalreLor
         }
 
         /// <summary>
-        /// Returns B's right edge when A's left edge lies strictly inside B horizontally and the
-        /// two overlap vertically. Otherwise it returns -1. All comparisons are strict, so flush
+        /// Returns B's right edge when A's left edge lies strictly inside B horizontally, or A spans
+        /// B from side to side so that a fast sweep cannot pass through a thin B, and the two
+        /// overlap vertically. Otherwise it returns -1. All comparisons are strict, so flush
         /// edges do not count. Rectangles with identical top and bottom edges also fail the overlap
         /// test.
         /// </summary>
@@ -140,15 +141,15 @@ namespace TalreLor
             if(aTopInBTop || aBottomInBTop || bTopInATop || bBottomInATop)
             {
                 // The next second checks if there's info we need
-                if(rectA.L < rectB.R && rectA.L > rectB.L)
+                if((rectA.L < rectB.R && rectA.L > rectB.L) || (rectA.L < rectB.L && rectA.R > rectB.R))
                     result = rectB.R;
             }
             return result;
         }
 
         /// <summary>
-        /// Mirror of CheckLeft. Returns B's left edge when A's right edge lies strictly inside B,
-        /// or -1.
+        /// Mirror of CheckLeft. Returns B's left edge when A's right edge lies strictly inside B or
+        /// A spans B, or -1.
         /// </summary>
         private float CheckRight(FRectangle rectA, FRectangle rectB)
         {
@@ -163,15 +164,15 @@ namespace TalreLor
             if (aTopInBTop || aBottomInBTop || bTopInATop || bBottomInATop)
             {
                 // The next second checks if there's info we need
-                if (rectA.R > rectB.L && rectA.R < rectB.R)
+                if ((rectA.R > rectB.L && rectA.R < rectB.R) || (rectA.L < rectB.L && rectA.R > rectB.R))
                     result = rectB.L;
             }
             return result;
         }
 
         /// <summary>
-        /// Returns B's bottom edge when A's top lies strictly inside B vertically and they overlap
-        /// horizontally, or -1.
+        /// Returns B's bottom edge when A's top lies strictly inside B vertically, or A spans B from
+        /// top to bottom, and they overlap horizontally, or -1.
         /// </summary>
         private float CheckUp(FRectangle rectA, FRectangle rectB)
         {
@@ -186,15 +187,15 @@ namespace TalreLor
             if (aLeftInBLeft || aRightInBLeft || bLeftInARight || bRightInARight)
             {
                 // The next second checks if there's info we need
-                if (rectA.T < rectB.B && rectA.T > rectB.T)
+                if ((rectA.T < rectB.B && rectA.T > rectB.T) || (rectA.T < rectB.T && rectA.B > rectB.B))
                     result = rectB.B;
             }
             return result;
         }
 
         /// <summary>
-        /// Returns B's top edge when A's bottom lies strictly inside B vertically and they overlap
-        /// horizontally, or -1.
+        /// Returns B's top edge when A's bottom lies strictly inside B vertically, or A spans B from
+        /// top to bottom, and they overlap horizontally, or -1.
         /// </summary>
         private float CheckDown(FRectangle rectA, FRectangle rectB)
         {
@@ -209,7 +210,7 @@ namespace TalreLor
             if (aLeftInBLeft || aRightInBLeft || bLeftInARight || bRightInARight)
             {
                 // The next second checks if there's info we need
-                if (rectA.B > rectB.T && rectA.B < rectB.B)
+                if ((rectA.B > rectB.T && rectA.B < rectB.B) || (rectA.T < rectB.T && rectA.B > rectB.B))
                     result = rectB.T;
             }
             return result;

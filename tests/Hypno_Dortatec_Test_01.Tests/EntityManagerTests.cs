@@ -45,6 +45,27 @@ namespace Hypno_Dortatec_Test_01.Tests
         }
 
         [Fact]
+        public void AMoverThatSpansAThinObstacleInOneStepStillStopsAtIt()
+        {
+            TalreLorEntity faller = Entity(0, 0, 48, 48, 0, 200, false);
+            TalreLorEntity thinFloor = Entity(-10, 60, 100, 8, 0, 0, true);
+            TalreLorEntity riser = Entity(300, 300, 48, 48, 0, -200, false);
+            TalreLorEntity thinCeiling = Entity(290, 240, 100, 8, 0, 0, true);
+            TalreLorEntity rightWalker = Entity(500, 0, 32, 32, 200, 0, false);
+            TalreLorEntity thinRightWall = Entity(550, -10, 8, 60, 0, 0, true);
+            TalreLorEntity leftWalker = Entity(700, 300, 32, 32, -200, 0, false);
+            TalreLorEntity thinLeftWall = Entity(650, 290, 8, 60, 0, 0, true);
+
+            Move(0.5f, faller, thinFloor, riser, thinCeiling, rightWalker, thinRightWall, leftWalker, thinLeftWall);
+
+            Assert.Equal(new Vector2(0, 12), faller.Position);
+            Assert.Contains(thinFloor, faller.bottomHitList);
+            Assert.Equal(new Vector2(300, 248), riser.Position);
+            Assert.Equal(new Vector2(518, 0), rightWalker.Position);
+            Assert.Equal(new Vector2(658, 300), leftWalker.Position);
+        }
+
+        [Fact]
         public void NonBlockingContactsAreListedOnBothSidesUntilCleared()
         {
             TalreLorEntity bolt = Entity(0, 0, 32, 32, 200, 0, false);
